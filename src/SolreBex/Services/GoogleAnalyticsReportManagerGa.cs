@@ -6,6 +6,7 @@ using Google.Analytics.Data.V1Beta;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;
 using System.Diagnostics.CodeAnalysis;
+using Metric = SolreBex.Models.Metric;
 
 namespace SolreBex.Services;
 
