@@ -61,8 +61,9 @@ public class BetaAnalyticsDataClient
             .Select(session => session.Key)
             .ToHashSet();
 
+        HashSet<string> dimensionColumns = columns.Skip(4).ToHashSet();
         BatchRunReportsResponse response = new();
-        response.Reports.Add(request.Requests.Select(r => RunReport(r, columns.Skip(4).ToHashSet(), hits, engaged)).ToList());
+        response.Reports.Add(request.Requests.Select(r => RunReport(r, dimensionColumns, hits, engaged)).ToList());
         return response;
     }
 
