@@ -1,3 +1,4 @@
+using System.Globalization;
 using BrivonorLogger;
 using Microsoft.Extensions.DependencyInjection;
 using SolreBex.Extensions;
@@ -127,10 +128,21 @@ public class GoogleAnalyticsReportManagerGaTests : IDisposable
     public void Fetch_TranslatesSources_AndRenamesDefaultCategory()
     {
         Environment.SetEnvironmentVariable("GA_STANDIN_HITS", "hits.csv");
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
 
-        FetchResult result = Manager().Fetch(December1, December1.AddDays(6), DateDimension.Daily, defaultCategoryName: "Outros");
+        FetchResult result;
+        try
+        {
+            result = Manager().Fetch(December1, December1.AddDays(6), DateDimension.Daily, defaultCategoryName: "Outros");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
 
         Assert.Equal(7, result.Sessions!.Points.Count);
+        Assert.All(result.BounceRate!.Points, p => Assert.InRange(p.Y, 0, 1));
         Assert.Contains(result.SessionsBySource!.Points, p => p.X == "Google / Orgânica");
         Assert.Contains(result.SessionsBySource.Points, p => p.X == "Direta");
         Assert.Contains(result.SessionsBySource.Points, p => p.X == "Outros");

@@ -6,6 +6,7 @@ using Google.Analytics.Data.V1Beta;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using Metric = SolreBex.Models.Metric;
 
 namespace SolreBex.Services;
@@ -152,7 +153,7 @@ public class GoogleAnalyticsReportManagerGa
                 chart.Points.Add(new DateTimePoint
                 {
                     X = StringToDateTime(dimensionValue),
-                    Y = double.Parse(metricValue)
+                    Y = double.Parse(metricValue, CultureInfo.InvariantCulture)
                 });
             }
 
@@ -239,7 +240,7 @@ public class GoogleAnalyticsReportManagerGa
                 chart.Points.Add(new CategoryPoint
                 {
                     X = dimensionValue,
-                    Y = double.Parse(metricValue),
+                    Y = double.Parse(metricValue, CultureInfo.InvariantCulture),
                     IsDefault = dimensionValue == "(not set)"
                 });
             }
