@@ -417,7 +417,7 @@ public class GoogleAnalyticsReportManagerGa
             6 => new DateTimeOffset(DateTime.Parse(dateString.Insert(4, "-") + "-01")),
             8 => new DateTimeOffset(DateTime.Parse(dateString.Insert(6, "-").Insert(4, "-"))),
             10 => new DateTimeOffset(DateTime.Parse((dateString + ":00:00").Insert(8, " ").Insert(6, "-").Insert(4, "-"))),
-            _ => (DateTimeOffset)DateTimeOffset.Now.Date
+            _ => DateTimeOffset.Now.Date
         };
     }
 
@@ -465,11 +465,10 @@ public class GoogleAnalyticsReportManagerGa
             batchList.AddRange(response.Reports);
         }
 
-        BatchRunReportsResponse batticRunReportsResponse = new()
+        return new BatchRunReportsResponse
         {
             Reports = { batchList }
         };
-        return batticRunReportsResponse;
     }
 
     private static string? GetMetricsName(Metric? metric)
