@@ -255,7 +255,7 @@ public class GoogleAnalyticsReportManagerGa
 
     public FetchResult Fetch(DateTimeOffset start, DateTimeOffset end, DateDimension interval, TimeSpan? cacheTime = null, string? defaultCategoryName = null)
     {
-        defaultCategoryName ??= "(not set)";
+        defaultCategoryName ??= Helpers.Settings.CategoryChartDefaultCategory;
         // ReSharper disable once CollectionNeverUpdated.Local
         List<MetricDateDimension> metricDates = new()
         {
